@@ -16,7 +16,7 @@ namespace Host
             {
                 // Piped commands are echoed, so the output reads as a transcript.
                 if (Console.IsInputRedirected) Console.WriteLine("> " + line);
-                string output = world.Run(line.Trim());
+                string output = world.Run(line);
                 if (output.Length > 0) Console.WriteLine(output);
             }
         }

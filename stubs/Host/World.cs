@@ -18,7 +18,7 @@ namespace Host
     {
         // Frames run after each command, enough for a click on the icon to reach the window and
         // for what stopped drawing to count as gone.
-        const int Settle = 3;
+        const int Settle = 6;
         readonly TMP_FontAsset _nameTag = new TMP_FontAsset("NameTag");
         readonly TaskManager _tasks;
         readonly MainMenu _menu;
@@ -54,7 +54,9 @@ namespace Host
         {
             string[] words = line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
             if (words.Length == 0) return "";
-            string rest = line.Substring(line.IndexOf(words[0], StringComparison.Ordinal) + words[0].Length).Trim();
+            // What follows the command and one space, spaces kept, for type.
+            int after = line.IndexOf(words[0], StringComparison.Ordinal) + words[0].Length + 1;
+            string rest = after < line.Length ? line.Substring(after) : "";
             string arg = words.Length > 1 ? words[1] : "";
             switch (words[0] + (words[0] == "menu" || words[0] == "box" || words[0] == "card" ? " " + arg : ""))
             {
@@ -66,9 +68,9 @@ namespace Host
                     break;
                 case "type": Engine.Type(rest); break;
                 case "click":
-                    if (rest.StartsWith("\""))
+                    if (rest.Trim().StartsWith("\""))
                     {
-                        string label = rest.Trim('"');
+                        string label = rest.Trim().Trim('"');
                         Engine.Drawn drawn = Engine.Screen.FirstOrDefault(d => d.Text == label || Regex.Replace(d.Text, "<[^<>]*>", "") == label);
                         if (drawn == null) return "nothing drawn says \"" + label + "\"";
                         Engine.Click(drawn.Rect.center);
