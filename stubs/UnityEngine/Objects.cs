@@ -48,8 +48,6 @@ namespace UnityEngine
 
         public static T[] FindObjectsByType<T>(FindObjectsSortMode sortMode) where T : Object =>
             Engine.Objects.Where(o => o.activeInHierarchy).SelectMany(o => o.Components).OfType<T>().ToArray();
-
-        public override string ToString() => name;
     }
 
     public sealed class GameObject : Object
