@@ -236,7 +236,7 @@ namespace NameDesigner.Tests
             using var play = new Play();
             play.Run("card show", "card designer");
             Assert.Equal("toggle on", play.Drawn("Name").Kind);
-            Engine.Drawn body = play.Drawn("");
+            Engine.Drawn body = Engine.Screen.First(d => d.Kind == "box");
             Assert.Equal(440, body.Rect.x);
             Assert.Equal("DesignerBounds: (x:440.00, y:243.50, width:500.00, height:513.00)", play.State("DesignerBounds"));
             Assert.Equal("click blocker: on (x:440.00, y:243.50, width:500.00, height:513.00)", play.State("click blocker"));
