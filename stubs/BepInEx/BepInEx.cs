@@ -91,7 +91,6 @@ namespace BepInEx.Logging
         readonly string _source;
         public ManualLogSource(string source) { _source = source; }
         public void LogInfo(object message) => Log("Info", message);
-        public void LogWarning(object message) => Log("Warning", message);
         public void LogError(object message) => Log("Error", message);
         void Log(string level, object message) => Console.WriteLine("[" + level + ":" + _source + "] " + message);
     }

@@ -64,9 +64,9 @@ namespace UnityEngine
     // Only the scale and offset that a GUI matrix carries.
     public struct Matrix4x4
     {
-        public float m00, m11, m22, m33, m03, m13;
+        public float m00, m11, m22, m03, m13;
         public static Matrix4x4 identity => Scale(new Vector3(1, 1, 1));
-        public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z, m33 = 1 };
+        public static Matrix4x4 Scale(Vector3 v) => new Matrix4x4 { m00 = v.x, m11 = v.y, m22 = v.z };
         public Vector3 MultiplyPoint(Vector3 p) => new Vector3(p.x * m00 + m03, p.y * m11 + m13, p.z * m22);
         internal Vector2 Inverse(Vector2 p) => new Vector2((p.x - m03) / m00, (p.y - m13) / m11);
     }
