@@ -16,8 +16,16 @@ namespace Host
             {
                 // Piped commands are echoed, so the output reads as a transcript.
                 if (Console.IsInputRedirected) Console.WriteLine("> " + line);
-                string output = world.Run(line);
-                if (output.Length > 0) Console.WriteLine(output);
+                // A command missing its numbers is told off rather than ending the game.
+                try
+                {
+                    string output = world.Run(line);
+                    if (output.Length > 0) Console.WriteLine(output);
+                }
+                catch (Exception e) when (e is FormatException || e is IndexOutOfRangeException)
+                {
+                    Console.WriteLine("can't read \"" + line + "\": see README.md for the commands");
+                }
             }
         }
     }
