@@ -618,14 +618,14 @@ namespace NameDesigner
             // This height must equal the sum of every "top +=" step in DrawWindow plus the top and
             // bottom Pad. The body box, the click-blocking area and placement all use it, so a row
             // added to one and not the other shows as overlap or as a gap at the bottom.
-            float preseViewMax = Pad + HeaderHeight + Gap + RowHeight + Gap    // header, text field
-                               + gridHeight + 4                                 // letters
-                               + TipHeight + Gap                                // the tip about what's picked
-                               + ToolsHeight + 8                                // whole name / gradient / rainbow / no colour
-                               + PickerSize + Pad                               // square + strip, hex, swatches
-                               + LabelHeight + RowHeight + LetterGap + SaveHeight + Pad // presets header, grid
-                               + RowHeight                                      // apply / status
-                               + Pad;
+            float bodyHeight = Pad + HeaderHeight + Gap + RowHeight + Gap    // header, text field
+                             + gridHeight + 4                                 // letters
+                             + TipHeight + Gap                                // the tip about what's picked
+                             + ToolsHeight + 8                                // whole name / gradient / rainbow / no colour
+                             + PickerSize + Pad                               // square + strip, hex, swatches
+                             + LabelHeight + RowHeight + LetterGap + SaveHeight + Pad // presets header, grid
+                             + RowHeight                                      // apply / status
+                             + Pad;
 
             // The name, centred with `<color>` tags, in the font of the place it will show up.
             string richText = tab.Design.ToRichText();
@@ -638,18 +638,18 @@ namespace NameDesigner
             // The preview is never narrower than 160 or wider than the window.
             textSize.x = Mathf.Clamp(textSize.x, 160, Width);
 
-            var panelRect = Place(new Vector2(Width, textSize.y + Gap + preseViewMax), screenWidth);
+            var panelRect = Place(new Vector2(Width, textSize.y + Gap + bodyHeight), screenWidth);
             // The window's whole area, for the card that opened it.
             if (_openedForCard) NameDesignerLink.ShowDesigner(panelRect);
 
             _preview.Draw(new Rect(panelRect.x + (Width - textSize.x) / 2, panelRect.y,
                 textSize.x, textSize.y), tab.Design.Count > 0 ? richText : empty);
 
-            var bodyRect = new Rect(panelRect.x, panelRect.y + textSize.y + Gap, Width, preseViewMax);
+            var bodyRect = new Rect(panelRect.x, panelRect.y + textSize.y + Gap, Width, bodyHeight);
             // Layout works in 1080-high units while ClickBlocker works in screen pixels. On a
-            // 1440-high screen, kept is 1.333, so a panel at y 300 covers screen y 400.
-            float kept = (float)UnityEngine.Screen.height / 1080f;
-            _screenRect = new Rect(panelRect.x * kept, panelRect.y * kept, panelRect.width * kept, panelRect.height * kept);
+            // 1440-high screen, scale is 1.333, so a panel at y 300 covers screen y 400.
+            float scale = UnityEngine.Screen.height / 1080f;
+            _screenRect = new Rect(panelRect.x * scale, panelRect.y * scale, panelRect.width * scale, panelRect.height * scale);
             _drawnFrame = Time.frameCount;
 
             // Keys are handled before the text fields are drawn, so an Enter or Escape is used up
