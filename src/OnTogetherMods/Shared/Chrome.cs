@@ -293,7 +293,7 @@ namespace OnTogetherMods.Shared
         public static string ForText(string name)
         {
             List<string> open = new List<string>();
-            bool closed = false; // set while a noparse is open, so only its own close tag is read
+            bool inNoparse = false; // set while a noparse is open, so only its own close tag is read
             foreach (Match match in Tag.Matches(name))
             {
                 // The '#' shorthand is a colour tag, so it is closed with </color>. Names are
@@ -303,7 +303,7 @@ namespace OnTogetherMods.Shared
                 if (!Closable.Contains(tag))
                     continue;
                 // noparse switches the parser to raw text until it closes, so a </tag> inside it is characters to it.
-                if (closed && !(closing && tag == "noparse"))
+                if (inNoparse && !(closing && tag == "noparse"))
                     continue;
                 if (closing)
                 {
@@ -319,7 +319,7 @@ namespace OnTogetherMods.Shared
                 }
                 // Recomputed after each tag, so it stays set for as long as any noparse is still
                 // open.
-                closed = open.Contains("noparse");
+                inNoparse = open.Contains("noparse");
             }
             if (open.Count == 0)
                 return name;
