@@ -990,9 +990,8 @@ namespace NameDesigner
         // Whole name (drop the pick), gradient, rainbow, and no colour.
         void DrawTools(Rect row, TabState tab)
         {
-            // Four buttons with three Gap spaces between them: subtracting 18 accounts for the
-            // three 6-wide gaps. A 480 row gives buttons 115.5 wide.
-            float w = (row.width - TipHeight) / 4;
+            // Four buttons with three Gap spaces between them. A 480 row gives buttons 115.5 wide.
+            float w = (row.width - 3 * Gap) / 4;
             bool hasName = tab.Design.Count > 0;
 
             // Whole name only has something to undo when letters or the colon are picked.
@@ -1061,7 +1060,7 @@ namespace NameDesigner
             {
                 // Eight a row at 32 apart: the last column ends 250 past x, and x sits 194 into a
                 // 480 row, so the row fits.
-                var swatchRect = new Rect(x + (i % 8) * (SwatchSize + 6), y + (i / 8) * (SwatchSize + 6), SwatchSize, SwatchSize);
+                var swatchRect = new Rect(x + (i % 8) * (SwatchSize + Gap), y + (i / 8) * (SwatchSize + Gap), SwatchSize, SwatchSize);
                 Color colour = Design.FromHex(Swatches[i]);
                 if (GUI.Button(swatchRect, GUIContent.none, GUIStyle.none))
                 {
@@ -1074,7 +1073,7 @@ namespace NameDesigner
                 ColorPicker.Outline(swatchRect, new Color(0, 0, 0, 0.6f));
             }
             // This step assumes exactly two swatch rows, which matches the 16 entries in Swatches.
-            y += (SwatchSize + 6) * 2 + 2;
+            y += (SwatchSize + Gap) * 2 + 2;
 
             GUI.Label(new Rect(x, y, w, pickerRect.yMax - y),
                 "Drag in the square and the strip, or click a swatch.", _hintStyle);
