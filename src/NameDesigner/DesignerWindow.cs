@@ -1,6 +1,8 @@
 using BepInEx.Configuration;
 using OnTogetherMods.Shared;
 using System;
+using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 namespace NameDesigner
@@ -64,7 +66,7 @@ namespace NameDesigner
             // The letters being coloured right now. Every recolour applies to all of them.
             // Ctrl-click toggles a letter, shift takes the run from the last pick - the way a text
             // box or a file list works.
-            public readonly System.Collections.Generic.SortedSet<int> Picked = new System.Collections.Generic.SortedSet<int>();
+            public readonly SortedSet<int> Picked = new SortedSet<int>();
             // The end a shift-click extends from: the last letter picked.
             public int Anchor = -1;
             // Not letters: the name's colon can wear a colour of its own. Only the name tab shows
@@ -85,7 +87,7 @@ namespace NameDesigner
 
         // The preview is a TextBox, drawn with the game's font; the `<color>` tags decide the
         // colours.
-        readonly OnTogetherMods.Shared.TextBox _preview = new TextBox("NameDesigner Preview",
+        readonly TextBox _preview = new TextBox("NameDesigner Preview",
             TMPro.TextAlignmentOptions.Center);
 
         ClickBlocker _blocker;
@@ -419,17 +421,15 @@ namespace NameDesigner
 
         // The letters a colour change applies to right now: the pick - or, with none, the whole
         // name.
-        static System.Collections.Generic.List<int> Targets(TabState tab, bool skipBlank)
+        static List<int> Targets(TabState tab, bool skipBlank)
         {
             // The colon is picked on its own, not by the run around it: colouring it shouldn't take
             // the name's colours with it, and colouring the name shouldn't take the colon.
-            if (tab.ColonPicked) return new System.Collections.Generic.List<int>();
+            if (tab.ColonPicked) return new List<int>();
             // The bound check drops picks past the end, and skipBlank leaves blank letters out of
             // gradients, rainbows and picker syncing.
-            return System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(
-                tab.Picked.Count > 0 ? (System.Collections.Generic.IEnumerable<int>)tab.Picked
-                                     : System.Linq.Enumerable.Range(0, tab.Design.Count),
-                i => i < tab.Design.Count && (!skipBlank || !tab.Design.Letters[i].IsBlank)));
+            return (tab.Picked.Count > 0 ? tab.Picked : Enumerable.Range(0, tab.Design.Count))
+                .Where(i => i < tab.Design.Count && (!skipBlank || !tab.Design.Letters[i].IsBlank)).ToList();
         }
 
         void SetColour(TabState tab, string hex)
@@ -662,8 +662,7 @@ namespace NameDesigner
             float left = bodyRect.x + Pad, top = bodyRect.y + Pad;
 
             // ---- header: the title, the tab buttons and the close key hint.
-            var header = new Rect(left, top, main, HeaderHeight);
-            DrawHeader(header);
+            DrawHeader(new Rect(left, top, main, HeaderHeight));
             top += HeaderHeight + Gap;
 
             // ---- the text and what to do with it.
@@ -1126,10 +1125,8 @@ namespace NameDesigner
 
             if (_tab == Tab.Name)
             {
-                string savedName = Game.SavedName();
-                string target = tab.Design.ToRichText();
                 // Apply stays disabled while the design's rich text already equals the saved name.
-                bool savedMatches = target == savedName;
+                bool savedMatches = tab.Design.ToRichText() == Game.SavedName();
 
                 GUI.enabled = !tab.Design.IsBlank && !savedMatches;
                 if (GUI.Button(new Rect(row.x, row.y, 140, row.height), "Apply name", _buttonStyle))
@@ -1175,8 +1172,7 @@ namespace NameDesigner
             _hintStyle = Label(13, dim, TextAnchor.UpperLeft); _hintStyle.wordWrap = true;
             _statusStyle = Label(14, new Color32(0xFF, 0xD9, 0x66, 0xFF), TextAnchor.MiddleLeft);
 
-            const int font = 18;
-            _letterStyle = Label(font, Color.white, TextAnchor.MiddleCenter);
+            _letterStyle = Label(18, Color.white, TextAnchor.MiddleCenter);
             // Descenders hang below the tile rather than being cut off.
             _letterStyle.clipping = TextClipping.Overflow;
 
